@@ -1,0 +1,6 @@
+namespace GALRIVAN.Data.SQL.DbClient.Attributes.Interfaces.Object.Base
+{
+    public interface ISqlAttribute
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using GALRIVAN.Data.SQL.DbClient.Attributes.Interfaces.Object.Base;
+
+namespace GALRIVAN.Data.SQL.DbClient.Attributes.Interfaces.Object
+{
+    public interface ISqlEntityAttribute : ISqlObjectAttribute
+    {
+        string PrimaryKey { get; }
+    }
+}

@@ -1,0 +1,8 @@
+using GALRIVAN.Data.SQL.DbClient.Attributes.Interfaces.Object.Base;
+
+namespace GALRIVAN.Data.SQL.DbClient.Attributes.Interfaces.Object
+{
+    public interface ISqlProcedureAttribute : ISqlObjectAttribute
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace GALRIVAN.Data.SQL.DbClient.Entity
+{
+    public interface ISqlEntity
+    {
+    }
+}

@@ -30,6 +30,17 @@ namespace GALRIVAN.Data.SQL.DbClient.Tests
             Assert.Throws<ObjectDisposedException>(() => handler.OpenConnection());
             Assert.Throws<ObjectDisposedException>(() => handler.BeginTransaction(IsolationLevel.ReadCommitted));
             Assert.Throws<ObjectDisposedException>(() => handler.ExecuteScalar(CommandType.Text, "SELECT 1", Db.None));
+
+            MySqlConnection broken = new MySqlConnection(Db.ConnectionString);
+            SqlDataHandler brokenHandler = new SqlDataHandler(broken);
+            brokenHandler.OpenConnection();
+            brokenHandler.BeginTransaction(IsolationLevel.ReadCommitted);
+
+            Db.Open($"KILL {broken.ServerThread}").Dispose();
+
+            Assert.ThrowsAny<Exception>(() => brokenHandler.Dispose());
+            Assert.True(brokenHandler.IsDisposed);
+            Assert.Throws<ObjectDisposedException>(() => broken.Open());
         }
     }
 }

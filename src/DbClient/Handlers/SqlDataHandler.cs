@@ -578,6 +578,14 @@ namespace GALRIVAN.Data.SQL.DbClient.Handlers
                     {
                         property.SetValue(entity, null);
                     }
+                    else if (propertyType.IsEnum)
+                    {
+                        property.SetValue(entity, dataRow[fieldName] is string ? Enum.Parse(propertyType, (string)dataRow[fieldName]) : Enum.ToObject(propertyType, dataRow[fieldName]));
+                    }
+                    else if (propertyType == typeof(Guid) && dataRow[fieldName] is string)
+                    {
+                        property.SetValue(entity, Guid.Parse((string)dataRow[fieldName]));
+                    }
                     else
                     {
                         property.SetValue(entity, Convert.ChangeType(dataRow[fieldName], propertyType));
@@ -611,17 +619,27 @@ namespace GALRIVAN.Data.SQL.DbClient.Handlers
             {
                 IsDisposing = true;
 
-                RollbackTransaction();
-                CloseConnection();
-
-                lock (_lockConnection)
+                if (disposing)
                 {
-                    DbConnection.Dispose();
+                    try
+                    {
+                        RollbackTransaction();
+                        CloseConnection();
+                    }
+                    finally
+                    {
+                        IsDisposed = true;
 
-                    _dbConnection.Dispose();
-                    DbConnection = null;
+                        lock (_lockConnection)
+                        {
+                            DbConnection.Dispose();
 
-                    _dbConnection = null;
+                            _dbConnection.Dispose();
+                            DbConnection = null;
+
+                            _dbConnection = null;
+                        }
+                    }
                 }
 
                 IsDisposed = true;

@@ -75,7 +75,7 @@ namespace GALRIVAN.Data.SQL.DbClient.Handlers
             {
                 if (IsDisposed)
                 {
-                    throw new ObjectDisposedException($"The connection has been disposed.");
+                    throw new ObjectDisposedException("The connection has been disposed.");
                 }
 
                 lock (_lockConnection)
@@ -95,7 +95,7 @@ namespace GALRIVAN.Data.SQL.DbClient.Handlers
             {
                 if (value <= 0)
                 {
-                    throw new ArgumentException($"The property value assigned is less than 0.");
+                    throw new ArgumentException("The property value assigned is less than 0.");
                 }
 
                 _timeout = value;
@@ -202,7 +202,7 @@ namespace GALRIVAN.Data.SQL.DbClient.Handlers
         {
             if (IsDisposed)
             {
-                throw new ObjectDisposedException($"The connection has been disposed.");
+                throw new ObjectDisposedException("The connection has been disposed.");
             }
 
             lock (_lockConnection)
@@ -218,7 +218,7 @@ namespace GALRIVAN.Data.SQL.DbClient.Handlers
         {
             if (IsDisposed)
             {
-                throw new ObjectDisposedException($"The connection has been disposed.");
+                throw new ObjectDisposedException("The connection has been disposed.");
             }
 
             lock (_lockConnection)
@@ -231,14 +231,14 @@ namespace GALRIVAN.Data.SQL.DbClient.Handlers
         {
             if (IsDisposed)
             {
-                throw new ObjectDisposedException($"The connection has been disposed.");
+                throw new ObjectDisposedException("The connection has been disposed.");
             }
 
             lock (_lockTransaction)
             {
                 if (DbTransaction != null)
                 {
-                    throw new InvalidOperationException($"There is another active transaction.");
+                    throw new InvalidOperationException("There is another active transaction.");
                 }
 
                 lock (_lockConnection)
@@ -252,14 +252,14 @@ namespace GALRIVAN.Data.SQL.DbClient.Handlers
         {
             if (IsDisposed)
             {
-                throw new ObjectDisposedException($"The connection has been disposed.");
+                throw new ObjectDisposedException("The connection has been disposed.");
             }
 
             lock (_lockTransaction)
             {
                 if (DbTransaction == null)
                 {
-                    throw new InvalidOperationException($"There is no active transaction.");
+                    throw new InvalidOperationException("There is no active transaction.");
                 }
 
                 DbTransaction.Commit();
@@ -276,7 +276,7 @@ namespace GALRIVAN.Data.SQL.DbClient.Handlers
         {
             if (IsDisposed)
             {
-                throw new ObjectDisposedException($"The connection has been disposed.");
+                throw new ObjectDisposedException("The connection has been disposed.");
             }
 
             lock (_lockTransaction)
@@ -288,7 +288,7 @@ namespace GALRIVAN.Data.SQL.DbClient.Handlers
                         return;
                     }
 
-                    throw new InvalidOperationException($"There is no active transaction.");
+                    throw new InvalidOperationException("There is no active transaction.");
                 }
 
                 DbTransaction.Rollback();
@@ -309,7 +309,7 @@ namespace GALRIVAN.Data.SQL.DbClient.Handlers
         {
             if (IsDisposed)
             {
-                throw new ObjectDisposedException($"The connection has been disposed.");
+                throw new ObjectDisposedException("The connection has been disposed.");
             }
 
             IDbCommand command = null;
@@ -343,7 +343,7 @@ namespace GALRIVAN.Data.SQL.DbClient.Handlers
         {
             if (IsDisposed)
             {
-                throw new ObjectDisposedException($"The connection has been disposed.");
+                throw new ObjectDisposedException("The connection has been disposed.");
             }
 
             IDbCommand command = null;
@@ -357,7 +357,7 @@ namespace GALRIVAN.Data.SQL.DbClient.Handlers
 
             if (attribute == null)
             {
-                throw new MissingMemberException($"The SqlProcedure does not have a SqlProcedureAttibute decorating itself.");
+                throw new MissingMemberException("The SqlProcedure does not have a SqlProcedureAttibute decorating itself.");
             }
 
             lock (_lockConnection)
@@ -479,7 +479,7 @@ namespace GALRIVAN.Data.SQL.DbClient.Handlers
 
             using (IDataReader dataReader = ExecuteReader(commandType, commandText, parameters))
             {
-                dataTable = new DataTable($"{nameof(SqlDataHandler)}");
+                dataTable = new DataTable(nameof(SqlDataHandler));
                 dataTable.Load(dataReader);
             }
 
@@ -492,7 +492,7 @@ namespace GALRIVAN.Data.SQL.DbClient.Handlers
 
             using (IDataReader dataReader = ExecuteReader(sqlProcedure))
             {
-                dataTable = new DataTable($"{nameof(SqlDataHandler)}");
+                dataTable = new DataTable(nameof(SqlDataHandler));
                 dataTable.Load(dataReader);
             }
 
@@ -505,7 +505,7 @@ namespace GALRIVAN.Data.SQL.DbClient.Handlers
 
             using (DataTable dataTable = ExecuteTable(commandType, commandText, parameters))
             {
-                dataSet = new DataSet($"{nameof(SqlDataHandler)}");
+                dataSet = new DataSet(nameof(SqlDataHandler));
                 dataSet.Tables.Add(dataTable);
             }
 
@@ -518,7 +518,7 @@ namespace GALRIVAN.Data.SQL.DbClient.Handlers
 
             using (DataTable dataTable = ExecuteTable(sqlProcedure))
             {
-                dataSet = new DataSet($"{nameof(SqlDataHandler)}");
+                dataSet = new DataSet(nameof(SqlDataHandler));
                 dataSet.Tables.Add(dataTable);
             }
 
@@ -531,7 +531,7 @@ namespace GALRIVAN.Data.SQL.DbClient.Handlers
 
             if (entityAttribute == null)
             {
-                throw new MissingMemberException($"The SqlEntity does not have a SqlEntityAttibute decorating itself.");
+                throw new MissingMemberException("The SqlEntity does not have a SqlEntityAttibute decorating itself.");
             }
 
             PropertyInfo[] propertyList = typeof(TEntity).GetProperties().Where(property =>
@@ -542,7 +542,7 @@ namespace GALRIVAN.Data.SQL.DbClient.Handlers
                 return new List<TEntity>();
             }
 
-            DataTable dataTable = ExecuteDataSet(sqlProcedure).Tables[$"{nameof(SqlDataHandler)}"];
+            DataTable dataTable = ExecuteDataSet(sqlProcedure).Tables[nameof(SqlDataHandler)];
 
             return ConvertDataTableToEntity<TEntity>(dataTable);
         }

@@ -175,7 +175,6 @@ namespace GALRIVAN.Data.SQL.DbClient.Handlers
 
                 foreach (TEntity entity in entities)
                 {
-                    ISqlEntity sqlEntity = entity;
                     DataRow dataRow = result.NewRow();
 
                     foreach (PropertyInfo property in propertyList)
@@ -184,7 +183,7 @@ namespace GALRIVAN.Data.SQL.DbClient.Handlers
 
                         string fieldName = string.IsNullOrWhiteSpace(attribute.FieldName) ? property.Name : attribute.FieldName;
 
-                        dataRow[fieldName] = property.GetValue(sqlEntity) ?? DBNull.Value;
+                        dataRow[fieldName] = property.GetValue(entity) ?? DBNull.Value;
                     }
 
                     result.Rows.Add(dataRow);
@@ -264,11 +263,7 @@ namespace GALRIVAN.Data.SQL.DbClient.Handlers
 
                 DbTransaction.Commit();
                 DbTransaction.Dispose();
-
-                _dbTransaction.Dispose();
                 DbTransaction = null;
-
-                _dbTransaction = null;
             }
         }
 
@@ -293,11 +288,7 @@ namespace GALRIVAN.Data.SQL.DbClient.Handlers
 
                 DbTransaction.Rollback();
                 DbTransaction.Dispose();
-
-                _dbTransaction.Dispose();
                 DbTransaction = null;
-
-                _dbTransaction = null;
             }
         }
 
@@ -347,11 +338,6 @@ namespace GALRIVAN.Data.SQL.DbClient.Handlers
             }
 
             IDbCommand command = null;
-
-            lock (_lockConnection)
-            {
-                command = DbConnection.CreateCommand();
-            }
 
             SqlProcedureAttribute attribute = (sqlProcedure.GetType().GetCustomAttributes(typeof(SqlProcedureAttribute), false) as SqlProcedureAttribute[]).FirstOrDefault();
 

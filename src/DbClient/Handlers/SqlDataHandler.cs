@@ -374,7 +374,7 @@ namespace GALRIVAN.Data.SQL.DbClient.Handlers
                     {
                         foreach (SqlParameterAttribute propertyAttribute in propertyAttributes)
                         {
-                            TDataParameterDriver dataParameterdriver = new TDataParameterDriver()
+                            TDataParameterDriver dataParameterDriver = new TDataParameterDriver()
                             {
                                 ParameterName = propertyAttribute.ParameterName,
                                 Direction = propertyAttribute.Direction
@@ -387,18 +387,18 @@ namespace GALRIVAN.Data.SQL.DbClient.Handlers
                                 value = DBNull.Value;
                             }
 
-                            dataParameterdriver.Value = value;
+                            dataParameterDriver.Value = value;
 
                             if (Enum.IsDefined(typeof(DbType), (int)propertyAttribute.DbType))
                             {
-                                dataParameterdriver.DbType = propertyAttribute.DbType;
+                                dataParameterDriver.DbType = propertyAttribute.DbType;
                             }
                             else if (Enum.IsDefined(typeof(SqlDbType), (int)propertyAttribute.DbType))
                             {
-                                dataParameterdriver.GetType().GetProperty("SqlDbType").SetValue(dataParameterdriver, propertyAttribute.DbType);
+                                dataParameterDriver.GetType().GetProperty("SqlDbType").SetValue(dataParameterDriver, propertyAttribute.DbType);
                             }
 
-                            command.Parameters.Add(dataParameterdriver);
+                            command.Parameters.Add(dataParameterDriver);
                         }
                     }
                 }
